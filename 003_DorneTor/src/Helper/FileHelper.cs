@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+namespace DorneTor.Helper
+{
+    public static class FileHelper
+    {
+        /// <summary>
+        /// 从文件读取为流
+        /// </summary>
+        /// <param name="filePath"></param>
+        /// <returns></returns>
+        public static Stream FileToStream(string filePath)
+        {
+            // The whole file is copied into memory, so the file handle is closed before the caller
+            // reads.
+            Stream stream = new MemoryStream();
+            
+            // OpenOrCreate turns a missing path into a new empty file and an empty stream, not an
+            // exception. ReadWrite access needs write permission even just to read.
+            using(FileStream fileStream = new FileStream(filePath,FileMode.OpenOrCreate,FileAccess.ReadWrite))
+            {
+                fileStream.CopyTo(stream);
+            }
+
+            // CopyTo leaves the position at the end, so rewind before returning.
+            stream.Position = 0;
+            return stream;
+        }
+
+        
+        /// <summary>
+        /// 将流写入文件
+        /// </summary>
+        /// <param name="stream"></param>
+        /// <param name="filePath"></param>
+        public static void StreamToFile(Stream stream,string filePath)
+        {
+
+
+            // Create truncates an existing file, so shorter content leaves no stale tail.
+            using (FileStream fileStream = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite))
+            {
+                // Copying starts at the stream's current position, so callers must rewind first.
+                stream.CopyTo(fileStream);
+                
+            }
+
+
+        }
+
+        /// <summary>
+        /// 从流返回字节数组
+        /// </summary>
+        /// <param name="stream"></param>
+        /// <returns></returns>
+        public static byte[] StreamToBytes(Stream stream)
+        {
+            using (MemoryStream msstream = new MemoryStream())
+            {
+                stream.CopyTo(msstream);
+
+                return msstream.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// 从字节数组持久化流
+        /// </summary>
+        /// <param name="buffer"></param>
+        /// <returns></returns>
+        public static Stream BytesToStream(byte[] buffer)
+        {
+            Stream stream = new MemoryStream();
+
+            stream.Write(buffer, 0, buffer.Length);
+
+            // Write leaves the position at the end, so rewind or readers get nothing.
+            stream.Position = 0;
+
+            return stream;
+
+        }
+    }
+}
