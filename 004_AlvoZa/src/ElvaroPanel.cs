@@ -496,12 +496,18 @@ namespace AlvoZa
 
         public void AddControl(Control c, Point p)
         {
-
+            // The saved position is recorded before the control joins, so the Layout raised by
+            // Controls.Add already counts it in the depth.
+            dicPoint[c] = p;
+            dicPoint = dicPoint.OrderBy(o => o.Value.Y).ToDictionary(o => o.Key, o => o.Value);
+            c.Location = p;
+            Controls.Add(c);
         }
 
         public void RemoveControl(Control c)
         {
-
+            dicPoint.Remove(c);
+            Controls.Remove(c);
         }
     }
 }
