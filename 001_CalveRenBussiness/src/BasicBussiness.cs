@@ -1,5 +1,4 @@
-using CalveRen.Common.Helper;
-using CalveRen.Common.Utility;
+using DortaLia.Common.Helper;
 using CalveRen.Interface;
 using System.Net.NetworkInformation;
 

@@ -23,7 +23,7 @@ namespace CalveRen.Container
             var fileMap = new ExeConfigurationFileMap
             {
                 //embedded dependency like this to simplify import to apps
-                ExeConfigFilename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory + "Configs\\Unity.config")
+                ExeConfigFilename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configs\\Unity.config")
             };
             // The cast gives null when the file has no "unity" section.
             section = (UnityConfigurationSection)ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None).GetSection("unity");

@@ -1,0 +1,9 @@
+namespace CalveRen.Interface
+{
+    /// <summary>
+    /// 设备业务
+    /// </summary>
+    public interface IDevice
+    {
+    }
+}
