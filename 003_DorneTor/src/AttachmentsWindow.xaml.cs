@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Messaging;
 using DortaLia.Common.Enums;
-using DorneTor.Service;
 using DorneTor.ViewModel;
 using System;
 using System.Collections.Generic;

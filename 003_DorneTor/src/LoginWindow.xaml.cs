@@ -10,9 +10,9 @@ using System.Linq;
 using DorneTor.Helper;
 using DorneTor.Model;
 using Newtonsoft.Json;
+using GalaSoft.MvvmLight.Messaging;
 using System.Collections.Generic;
 using DortaLia.Common;
-using DortaLia.Common.DelegateEvent;
 using System.Diagnostics;
 using static DortaLia.Common.Helper.ProcessHelper;
 using System.Threading;
@@ -435,6 +435,61 @@ namespace DorneTor
             Thread.Sleep(100);
             GC.Collect();
             GC.WaitForPendingFinalizers();
+        }
+
+        /// <summary>
+        /// SyncLocalItems发出的通知：本地项目列表已更新
+        /// </summary>
+        public const string LocalItemsSynced = "LocalItemsSynced";
+
+        /// <summary>
+        /// 同步课程、评估、康复项目列表及服务端版本，并缓存缩略图；获取失败的列表保持不变
+        /// </summary>
+        private void SyncLocalItems()
+        {
+            List<DtoOutCourse> courses = GetServerList<DtoOutCourse>("courselist");
+            if (courses != null) RecordHelper.SaveCourseItems(courses);
+            List<CourseVersion> courseVersions = GetServerList<CourseVersion>("courseversion");
+            if (courseVersions != null) RecordHelper.SaveCourseServerVersion(courseVersions);
+
+            List<DtoOutAssessment> assessments = GetServerList<DtoOutAssessment>("assessmentlist");
+            if (assessments != null) RecordHelper.SaveAssessmentItems(assessments);
+            List<AssessmentVersion> assessmentVersions = GetServerList<AssessmentVersion>("assessmentversion");
+            if (assessmentVersions != null) RecordHelper.SaveAssessmentServerVersion(assessmentVersions);
+
+            List<DtoRehabilitation> rehabs = GetServerList<DtoRehabilitation>("rehabilitationlist");
+            if (rehabs != null) RecordHelper.SaveRehabilitationItems(rehabs);
+            List<RehabilitationVersion> rehabVersions = GetServerList<RehabilitationVersion>("rehabilitationversion");
+            if (rehabVersions != null) RecordHelper.SaveRehabilitationServerVersion(rehabVersions);
+
+            try
+            {
+                RecordHelper.SaveCourseThumbnails(RecordHelper.GetCourseItems());
+                RecordHelper.SaveAssessmentThumbnails(RecordHelper.GetAssessmentItems());
+                RecordHelper.SaveRehabilitationThumbnails(RecordHelper.GetRehabilitationItems());
+            }
+            catch (Exception ex)
+            {
+                LogHelper.SaveLog("Function:SyncLocalItems;Exception:" + ex.ToString());
+            }
+            Messenger.Default.Send(new NotificationMessage(LocalItemsSynced));
+        }
+
+        /// <summary>
+        /// 获取服务端列表（地址后接Token），失败时返回null
+        /// </summary>
+        private static List<T> GetServerList<T>(string key)
+        {
+            string json = WebHelper.Get(ApiUrlConfigHelper.GetApiUrlValue(key) + GloabInfo.Token);
+            try
+            {
+                return string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<List<T>>(json);
+            }
+            catch (JsonException ex)
+            {
+                LogHelper.SaveLog("Function:GetServerList;Key:" + key + ";Exception:" + ex.ToString());
+                return null;
+            }
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.IO.Compression;
 namespace DorneTor.Helper
 {
     public static class FileHelper
@@ -81,6 +82,33 @@ namespace DorneTor.Helper
 
             return stream;
 
+        }
+
+        public delegate void DelegateUncompressFile(string desFolder, string zipPath, bool overwrite);
+
+        /// <summary>
+        /// 解压zip到目标文件夹
+        /// </summary>
+        /// <param name="desFolder">目标文件夹</param>
+        /// <param name="zipPath">zip文件</param>
+        /// <param name="overwrite">是否覆盖已有文件</param>
+        public static void UncompressFile(string desFolder, string zipPath, bool overwrite)
+        {
+            using (ZipArchive archive = ZipFile.OpenRead(zipPath))
+            {
+                foreach (ZipArchiveEntry entry in archive.Entries)
+                {
+                    string path = Path.Combine(desFolder, entry.FullName);
+                    // An entry without a name is a folder.
+                    if (string.IsNullOrEmpty(entry.Name))
+                    {
+                        Directory.CreateDirectory(path);
+                        continue;
+                    }
+                    Directory.CreateDirectory(Path.GetDirectoryName(path));
+                    entry.ExtractToFile(path, overwrite);
+                }
+            }
         }
     }
 }

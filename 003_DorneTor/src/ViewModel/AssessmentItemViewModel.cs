@@ -13,9 +13,6 @@ using DortaLia.Common;
 using DortaLia.Common.Helper;
 using DortaLia.Common.Model;
 using DorneTor.Helper;
-using DortaLia.Common.CommonDialog;
-using DorneTor.View;
-using DorneTor.View.HomePage;
 namespace DorneTor.ViewModel
 {
     public class AssessmentItemViewModel : ViewModelBase
