@@ -29,13 +29,13 @@ namespace DorneTor
         public MainWindow()
         {
             InitializeComponent();
-            LoadItems();
             // SyncLocalItems runs on another thread as this window opens; its new lists are shown when it is done.
             Messenger.Default.Register<NotificationMessage>(this, m =>
             {
                 if (m.Notification == LoginWindow.LocalItemsSynced)
                     Dispatcher.BeginInvoke(new Action(LoadItems));
             });
+            LoadItems();
         }
 
         private void LoadItems()
