@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using DorneTor.Helper;
 using DorneTor.Model;
 using DorneTor.OssDownload;
@@ -115,6 +117,13 @@ namespace Tests
             Assert.ThrowsAny<IOException>(() => FileHelper.UncompressFile(Path.Combine(folder, "out"), zip, false));
         }
 
+        /// <summary>Waits up to ten seconds for a background download to reach the condition.</summary>
+        private static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 1000 && !condition(); i++) Thread.Sleep(10);
+            Assert.True(condition());
+        }
+
         [Fact]
         public void Downloads_LandUnderUrlPathsReportToTheEndAndResumeAfterStop()
         {
@@ -130,32 +139,48 @@ namespace Tests
                 string folder = NewFolder();
                 string config = Path.Combine(folder, "Yun12.config");
 
+                var reports = new ConcurrentQueue<string>();
                 CourseDownloadFile first = null;
-                var reports = new List<string>();
-                first = new CourseDownloadFile("Yun12", config, urls, (done, total) => { reports.Add(done + "/" + total); first.Stop(); });
-                Assert.False(first.Start());
-                Assert.Equal(new[] { "1/3" }, reports);
+                first = new CourseDownloadFile("Yun12", config, urls, (done, total) => { first.Stop(); reports.Enqueue(done + "/" + total); });
+                Assert.True(first.Start());
+                WaitFor(() => reports.Count == 1);
 
-                Assert.True(new CourseDownloadFile("Yun12", config, urls, (done, total) => reports.Add(done + "/" + total)).Start());
+                Assert.True(new CourseDownloadFile("Yun12", config, urls, (done, total) => reports.Enqueue(done + "/" + total)).Start());
+                WaitFor(() => reports.Count == 3);
                 Assert.Equal(new[] { "1/3", "2/3", "3/3" }, reports);
                 Assert.All(files.Keys, k => Assert.Equal(1, server.Requests[k]));
                 Assert.Equal("start", File.ReadAllText(Path.Combine(folder, "Yun", "12", "Start.exe")));
                 Assert.Equal(2000, new FileInfo(Path.Combine(folder, "Yun", "12", "res", "b.dat")).Length);
 
-                var progress = new List<float>();
-                string rehabConfig = Path.Combine(folder, "Rehab", "DrMusic-M11.config");
-                Assert.True(new RehabDownloadFile("DrMusic-M11", rehabConfig, urls, (p, speed) => { Assert.True(speed >= 0); progress.Add(p); }).Start());
+                var progress = new ConcurrentQueue<float>();
+                Assert.True(new RehabDownloadFile("DrMusic-M11", Path.Combine(folder, "Rehab", "DrMusic-M11.config"), urls, (p, speed) => progress.Enqueue(speed >= 0 ? p : -1)).Start());
+                WaitFor(() => progress.Count == 3);
                 Assert.Equal(new[] { 1f / 3, 2f / 3, 1f }, progress);
                 Assert.True(File.Exists(Path.Combine(folder, "Rehab", "Yun", "12", "res", "a.dat")));
 
-                File.WriteAllLines(rehabConfig, urls);
-                progress.Clear();
-                Assert.True(new RehabDownloadFile("DrMusic-M11", rehabConfig, urls, (p, speed) => progress.Add(p)).Start());
-                Assert.Equal(new[] { 1f }, progress);
-                Assert.All(files.Keys, k => Assert.Equal(2, server.Requests[k]));
+                string doneConfig = Path.Combine(folder, "Rehab", "DrMusic-M12.config");
+                File.WriteAllLines(doneConfig, urls);
+                var last = new ConcurrentQueue<float>();
+                Assert.True(new RehabDownloadFile("DrMusic-M12", doneConfig, urls, (p, speed) => last.Enqueue(p)).Start());
+                WaitFor(() => last.Count == 1);
+                Assert.Equal(new[] { 1f }, last);
 
-                Assert.False(new CourseDownloadFile("x", Path.Combine(folder, "x.config"), new List<string> { server.Prefix + "missing" }, (done, total) => reports.Add("x")).Start());
-                Assert.DoesNotContain("x", reports);
+                var stopped = new CourseDownloadFile("Yun12", config, urls, (done, total) => reports.Enqueue("stopped"));
+                stopped.Stop();
+                Assert.False(stopped.Start());
+
+                // A file that fails is logged and ends the download, with no report.
+                string missing = server.Prefix + "missing";
+                string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log", DateTime.Now.ToString("yyyy-MM-dd") + ".log");
+                Assert.True(new CourseDownloadFile("x", Path.Combine(folder, "x.config"), new List<string> { missing, urls[0] }, (done, total) => reports.Enqueue("x")).Start());
+                WaitFor(() =>
+                {
+                    if (!File.Exists(log)) return false;
+                    using (var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                        return reader.ReadToEnd().Contains(missing);
+                });
+                Assert.All(files.Keys, k => Assert.Equal(2, server.Requests[k]));
+                Assert.Equal(3, reports.Count);
             }
         }
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using DortaLia.Common.Helper;
 
 namespace DorneTor.OssDownload
@@ -31,10 +32,19 @@ namespace DorneTor.OssDownload
         }
 
         /// <summary>
-        /// Downloads on the caller's thread; true when every URL is done, false when Stop was called
-        /// meanwhile or a file could not be fetched (a stopped download resumes with a new instance). The last report has finished == total, also when nothing was left to fetch.
+        /// Begins the download on a background thread of its own and returns true; false when Stop was
+        /// called before (a stopped download resumes with a new instance). The last report has
+        /// finished == total, also when nothing was left to fetch; a file that cannot be fetched is
+        /// logged and ends the download, with no last report.
         /// </summary>
         public bool Start()
+        {
+            if (stopped) return false;
+            new Thread(Download) { IsBackground = true }.Start();
+            return true;
+        }
+
+        private void Download()
         {
             string folder = Path.GetDirectoryName(Path.GetFullPath(configPath));
             Directory.CreateDirectory(folder);
@@ -43,7 +53,7 @@ namespace DorneTor.OssDownload
             int finished = urls.Count - missing.Count;
             foreach (string url in missing)
             {
-                if (stopped) return false;
+                if (stopped) return;
                 string path = Path.Combine(folder, new Uri(url).LocalPath.TrimStart('/'));
                 try
                 {
@@ -51,12 +61,12 @@ namespace DorneTor.OssDownload
                 }
                 catch (Exception ex) when (ex is WebException || ex is IOException)
                 {
-                    // Start runs on a pool thread of the view model, where a throw would end the client.
+                    // A throw on this thread would end the client.
                     LogHelper.SaveLog("Function:CourseDownloadFile.Start;Url:" + url + ";Exception:" + ex.ToString());
-                    return false;
+                    return;
                 }
                 File.AppendAllText(configPath, url + Environment.NewLine);
-                if (stopped) return false;
+                if (stopped) return;
                 Report(++finished, urls.Count, new FileInfo(path).Length);
             }
             if (missing.Count == 0)
@@ -65,7 +75,6 @@ namespace DorneTor.OssDownload
             }
             // Done: the next update of the same URLs fetches them again.
             File.Delete(configPath);
-            return true;
         }
 
         public void Stop()
