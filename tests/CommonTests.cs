@@ -40,7 +40,13 @@ namespace Tests
             {
                 Assert.Equal("版本 1.0", WebHelper.Get(server.Prefix + "v"));
             }
-            Assert.Null(WebHelper.Get("http://127.0.0.1:" + LocalHttpServer.FreePort() + "/v"));
+            string password = Guid.NewGuid().ToString();
+            Assert.Null(WebHelper.Get("http://127.0.0.1:" + LocalHttpServer.FreePort() + "/v?password=" + password));
+            string log;
+            using (var reader = new StreamReader(new FileStream(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log", DateTime.Now.ToString("yyyy-MM-dd") + ".log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                log = reader.ReadToEnd();
+            Assert.Contains("/v;", log);
+            Assert.DoesNotContain(password, log);
         }
 
         [Fact]

@@ -119,6 +119,8 @@ namespace DorneTor
                             strLoginName = txt_UserName.Text?.Trim();
                             strPassword = txt_Passwd.Password?.Trim();
                             GloabInfo.userInfo = new LoginAccount() { LoginName = txt_UserName.Text?.Trim(), Password = txt_Passwd.Password?.Trim() };
+                            InterprocessCommunication.ResponseNum = 0;
+                            InterprocessCommunication.HasCurAccountLogged = false;
                             while ((ip = LoginWindow.FindWindowEx(IntPtr.Zero, ip, null, this.Title)) != IntPtr.Zero)
                             {
                                 iplist.Add(ip);
@@ -146,7 +148,7 @@ namespace DorneTor
                         else
                         {
                             UpdateMsg(LoginState.Logging);
-                            string response = WebHelper.Get(string.Format(ApiUrlConfigHelper.GetApiUrlValue("getversion2"), GloabInfo.userInfo.LoginName, GloabInfo.userInfo.Password));
+                            string response = WebHelper.Get(string.Format(ApiUrlConfigHelper.GetApiUrlValue("getversion2"), Uri.EscapeDataString(GloabInfo.userInfo.LoginName), Uri.EscapeDataString(GloabInfo.userInfo.Password)));
                             if (response == null || response == "")
                             {
                                 UpdateMsg(LoginState.NetWorkError);
@@ -214,6 +216,11 @@ namespace DorneTor
                 }).ContinueWith(t =>
                 {
                     AggregateException aggregateException = t.Exception;
+                    if (aggregateException != null)
+                    {
+                        LogHelper.SaveLog("Function:LoginButton_Click;Exception:" + aggregateException.ToString());
+                        UpdateMsg(LoginState.NetWorkError);
+                    }
                 });
                 Thread.Sleep(100);
                 GC.Collect();

@@ -114,8 +114,6 @@ namespace DorneTor
             // Queued after the click handler has returned, so the item is already Waiting when it starts.
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                // A retry after a failed start takes the place of the old entry.
-                runningDownloads.Remove(task);
                 waitingDownloads.Add(task);
                 StartWaitingDownloads();
             }));

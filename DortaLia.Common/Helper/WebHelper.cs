@@ -7,7 +7,7 @@ namespace DortaLia.Common.Helper
     public static class WebHelper
     {
         /// <summary>
-        /// HTTP GET; returns the body as UTF-8 text, or null when the request fails.
+        /// HTTP GET; returns the body as UTF-8 text, or null when the request fails (logged without the query, which may hold a password or token).
         /// </summary>
         public static string Get(string url)
         {
@@ -20,7 +20,7 @@ namespace DortaLia.Common.Helper
             }
             catch (Exception ex)
             {
-                LogHelper.SaveLog("Function:WebHelper.Get;Url:" + url + ";Exception:" + ex.Message);
+                LogHelper.SaveLog("Function:WebHelper.Get;Url:" + url.Split('?')[0] + ";Exception:" + ex.Message);
                 return null;
             }
         }

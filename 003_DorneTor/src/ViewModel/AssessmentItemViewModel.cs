@@ -274,7 +274,6 @@ namespace DorneTor.ViewModel
                         MessageBox.Show("同时下载任务数不能超过三个！");
                         return;
                     }
-                    GloabInfo.CurDownNumber++;
                     try
                     {
                         webClient.DownloadFileAsync(new Uri(((ClientVersion)serverVersion).DownloadUrl), this.zipPath);
@@ -284,6 +283,7 @@ namespace DorneTor.ViewModel
                         MessageBox.Show("该资源不存在！");
                         return;
                     }
+                    GloabInfo.CurDownNumber++;
 
                     this.CurState = 99;
                     this.DoubleBarValue = 0;
@@ -418,7 +418,7 @@ namespace DorneTor.ViewModel
                     Directory.Delete(Path.Combine(desFolder, serverVersion.UID),true);
                 }
                 FileHelper.DelegateUncompressFile uncode = new FileHelper.DelegateUncompressFile(FileHelper.UncompressFile);
-                uncode.BeginInvoke(this.desFolder, this.zipPath, true, UncompressFileFinished, null);
+                uncode.BeginInvoke(this.desFolder, this.zipPath, true, UncompressFileFinished, uncode);
             }
         }
 
@@ -430,6 +430,19 @@ namespace DorneTor.ViewModel
         private void UncompressFileFinished(IAsyncResult ar)
         {
             File.Delete(this.zipPath);
+            try
+            {
+                ((FileHelper.DelegateUncompressFile)ar.AsyncState).EndInvoke(ar);
+            }
+            catch (Exception ex)
+            {
+                LogHelper.SaveLog("Function:UncompressFileFinished;Exception:" + ex.ToString());
+                MessageBox.Show("安装失败，请稍后再试！");
+                this.CurState = OrginState;
+                this.ButtonEnable = true;
+                this.WarmInfoVisibility = Visibility.Collapsed;
+                return;
+            }
             this.localVersion = this.serverVersion;
             //同步版本档案
             RecordHelper.SaveAssessmentLocalVersion(this.serverVersion);

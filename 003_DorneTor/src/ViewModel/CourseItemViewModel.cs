@@ -121,7 +121,7 @@ namespace DorneTor.ViewModel
                 CurState = 2;
             }
 
-            if (this.lv == null) this.lv = new CourseVersion { ID = this.sv.ID };
+            if (this.lv == null) this.lv = new CourseVersion { ID = this.item.ID };
 
             ItemTitle = item.Name;
             ItemIntroduction = item.Introduction;
@@ -172,7 +172,7 @@ namespace DorneTor.ViewModel
                 {
                     GloabInfo.CurDownNumber++;
                     DGetUpdateUrls m = GetUpdateUrls;
-                    m.BeginInvoke(DCallback, null);
+                    m.BeginInvoke(DCallback, m);
                 }
                 else if (CurState == (int)LoadState.Loading)
                 {
@@ -185,7 +185,7 @@ namespace DorneTor.ViewModel
                 {
                     GloabInfo.CurDownNumber++;
                     DGetUpdateUrls m = GetUpdateUrls;
-                    m.BeginInvoke(DCallback, null);
+                    m.BeginInvoke(DCallback, m);
                 }
                 else if (CurState == (int)LoadState.Complete)
                 {
@@ -301,6 +301,7 @@ namespace DorneTor.ViewModel
         private void GetUpdateUrls()
         {
             _IsExecuting = true;
+            _UpdateUrls = null;
             string curVersion = (lv != null && lv.VersionNumber != null) ? lv.VersionNumber : "0";
             string result = WebHelper.Get(string.Format(ApiUrlConfigHelper.GetApiUrlValue("coursegetlatesturls"), this.item.ID, curVersion));
 
@@ -321,11 +322,14 @@ namespace DorneTor.ViewModel
         /// <param name="ar"></param>
         private void DCallback(IAsyncResult ar)
         {
+            try { ((DGetUpdateUrls)ar.AsyncState).EndInvoke(ar); }
+            catch (Exception ex) { LogHelper.SaveLog("Function:GetUpdateUrls;Exception:" + ex.ToString()); }
+
+            //获取失败时可重试，无需更新时就绪
             if (_UpdateUrls == null || _UpdateUrls.Count == 0)
             {
-                //恢复就绪状态
                 _IsExecuting = false;
-                CurState = (int)LoadState.Complete;
+                CurState = _UpdateUrls == null ? (int)LoadState.Retry : (int)LoadState.Complete;
                 GloabInfo.CurDownNumber--;
                 UpdateUI();
                 return;
@@ -343,7 +347,7 @@ namespace DorneTor.ViewModel
 
             //开始更新
             bool updateResult = _DownloadFile.Start();
-            if (!updateResult) return;  //如果停止下载不保存文件
+            if (!updateResult) { _IsExecuting = false; return; }  //如果停止下载不保存文件
 
             lv.TargetVersionNumber = sv.VersionNumber;
             //SaveCourseLocalVersion

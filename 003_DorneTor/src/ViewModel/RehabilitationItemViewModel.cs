@@ -359,7 +359,7 @@ namespace DorneTor.ViewModel
                     {
                         var list = JsonConvert.DeserializeObject<List<PrescriptionRecord>>(retJson);
                         var effList = list?.Where(m => m.RecordTime.AddDays(7) >= DateTime.Now);
-                        trainingNumber = trainingNumber + effList?.Count();
+                        trainingNumber = trainingNumber + (effList?.Count() ?? 0);
                     }
                     catch { }
                 });
@@ -461,7 +461,7 @@ namespace DorneTor.ViewModel
                 if (CurStateTraining == (int)LoadState.Preparing)
                 {
                     DGetUpdateUrlsTraining dd = new DGetUpdateUrlsTraining(this.GetUpdateUrlsTraining);
-                    var asy = dd.BeginInvoke(new AsyncCallback(DCallbackTraining), null);
+                    var asy = dd.BeginInvoke(new AsyncCallback(DCallbackTraining), dd);
 
                     UpdateUI(true);
                 }
@@ -521,7 +521,7 @@ namespace DorneTor.ViewModel
                 if (CurStateHomework == (int)LoadState.Preparing)
                 {
                     DGetUpdateUrlsTraining dd = new DGetUpdateUrlsTraining(this.GetUpdateUrlsHomework);
-                    var asy = dd.BeginInvoke(new AsyncCallback(DCallbackHomework), null);
+                    var asy = dd.BeginInvoke(new AsyncCallback(DCallbackHomework), dd);
 
                     UpdateUI(false);
                 }
@@ -674,6 +674,7 @@ namespace DorneTor.ViewModel
         void GetUpdateUrlsTraining()
         {
             _IsExecutingTraining = true;
+            _UpdateUrlsTraining = null;
 
             string nowVerNum = (localVersionTraining != null && localVersionTraining.VersionNumber != null) ? localVersionTraining.VersionNumber : "0";
             var response = WebHelper.Get(string.Format(ApiUrlConfigHelper.GetApiUrlValue("getlatesturlsandsize"), ItemTraining.ID, nowVerNum));
@@ -695,9 +696,13 @@ namespace DorneTor.ViewModel
 
         void DCallbackTraining(IAsyncResult ar)
         {
+            try { ((DGetUpdateUrlsTraining)ar.AsyncState).EndInvoke(ar); }
+            catch (Exception ex) { LogHelper.SaveLog("Function:GetUpdateUrlsTraining;Exception:" + ex.ToString()); }
+
             if (_UpdateUrlsTraining == null)
             {
                 _IsExecutingTraining = false;
+                RemoveFromDownloadList?.Invoke(this, RehabItemType.Training);
 
                 CurStateTraining = (int)LoadState.FirstTime;
 
@@ -715,7 +720,7 @@ namespace DorneTor.ViewModel
 
                 bool start = _DownloadFileTraining.Start();
 
-                if (!start) return;
+                if (!start) { _IsExecutingTraining = false; return; }
 
 
                 localVersionTraining.TargetVersionNumber = serverVersionTraining.VersionNumber;
@@ -759,6 +764,7 @@ namespace DorneTor.ViewModel
         void GetUpdateUrlsHomework()
         {
             _IsExecutingHomework = true;
+            _UpdateUrlsHomework = null;
 
             string nowVerNum = (localVersionHomework != null && localVersionHomework.VersionNumber != null) ? localVersionHomework.VersionNumber : "0";
             var response = WebHelper.Get(string.Format(ApiUrlConfigHelper.GetApiUrlValue("getlatesturlsandsize"), ItemHomework.ID, nowVerNum));
@@ -780,9 +786,13 @@ namespace DorneTor.ViewModel
 
         void DCallbackHomework(IAsyncResult ar)
         {
+            try { ((DGetUpdateUrlsTraining)ar.AsyncState).EndInvoke(ar); }
+            catch (Exception ex) { LogHelper.SaveLog("Function:GetUpdateUrlsHomework;Exception:" + ex.ToString()); }
+
             if (_UpdateUrlsHomework == null)
             {
                 _IsExecutingHomework = false;
+                RemoveFromDownloadList?.Invoke(this, RehabItemType.Homework);
 
                 CurStateHomework = (int)LoadState.FirstTime;
 
@@ -800,7 +810,7 @@ namespace DorneTor.ViewModel
 
                 bool start = _DownloadFileHomework.Start();
 
-                if (!start) return;
+                if (!start) { _IsExecutingHomework = false; return; }
 
 
                 localVersionHomework.TargetVersionNumber = serverVersionHomework.VersionNumber;
