@@ -137,6 +137,13 @@ namespace Tests
                 Assert.Equal(200 * 200 / 800, bar.Height);
                 Raise(panel, "OnMouseWheel", Mouse(MouseButtons.None, -120));
                 Assert.Equal(200 - 800 * 30 / 200, rows[1].Top);
+
+                // A child added straight to Controls scrolls from where it was put.
+                Raise(panel, "OnMouseWheel", Mouse(MouseButtons.None, 120));
+                var plain = new Panel { Location = new Point(0, 800), Size = new Size(80, 200) };
+                panel.Controls.Add(plain);
+                Raise(panel, "OnMouseWheel", Mouse(MouseButtons.None, -120));
+                Assert.Equal(800 - 1000 * 30 / 200, plain.Top);
             }
         }
 
@@ -157,6 +164,18 @@ namespace Tests
                 Assert.Equal(Color.FromArgb(180, 90, 45).ToArgb(), bar.BackColor.ToArgb());
                 Raise(bar, "OnMouseLeave", EventArgs.Empty);
                 Assert.Equal(Color.FromArgb(200, 100, 50).ToArgb(), bar.BackColor.ToArgb());
+            }
+        }
+
+        [Fact]
+        public void RoundPictureBox_FirstPaintClipsToTheClientEllipse()
+        {
+            using (var box = new RoundRectPictureBox { Size = new Size(80, 60) })
+            using (var bitmap = new Bitmap(80, 60))
+            using (Graphics g = Graphics.FromImage(bitmap))
+            {
+                Raise(box, "OnPaint", new PaintEventArgs(g, box.ClientRectangle));
+                Assert.Equal(new RectangleF(0, 0, 80, 60), box.Region.GetBounds(g));
             }
         }
 

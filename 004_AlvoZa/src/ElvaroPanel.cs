@@ -89,6 +89,13 @@ namespace AlvoZa
 
         private void RegisterEvent()
         {
+            // A child added through Controls, locked or not, is recorded where it stands, so
+            // scrolling can move it.
+            ControlAdded += (s, e) =>
+            {
+                if (e.Control != VScrollBar && !dicPoint.ContainsKey(e.Control))
+                    dicPoint.Add(e.Control, e.Control.Location);
+            };
             Layout += (s, e) =>
             {
                 // Layout is skipped while dragging or wheeling, so moving children does not
@@ -113,11 +120,8 @@ namespace AlvoZa
             MaxDepth = Height;
             if (dicPoint != null && dicPoint.Count > 0)
             {
-                // dicPoint is ordered by Y when built here, so its last key is treated as the
-                // lowest control; content depth is its saved bottom.
-                Control lastc = dicPoint.Keys.Last();
-                Point p = dicPoint[lastc];
-                MaxDepth = p.Y + lastc.Height;
+                // Content depth is the lowest saved bottom, whatever order dicPoint is in.
+                MaxDepth = dicPoint.Max(o => o.Value.Y + o.Key.Height);
             }
 
 
@@ -162,7 +166,7 @@ namespace AlvoZa
                     dicPoint.Add(c, c.Location);
                 }
             }
-            // Reordered by Y so Keys.Last() in the depth step gives the lowest control.
+            // Kept in Y order, top first.
             dicPoint = dicPoint.OrderBy(o => o.Value.Y).ToDictionary(p => p.Key, o => o.Value);
         }
 
@@ -207,12 +211,9 @@ namespace AlvoZa
                     // Dragging the bar moves it with the mouse; content offset is depth times bar
                     // top over height, e.g. depth 800, height 200, top 50 shifts content up 200.
                     int newY = curState.VScrollBarIniY + (MousePosition.Y - curState.MouseIniY);
-                    // A move that would touch either end is dropped, so dragging never reaches
-                    // exactly 0 or the bottom.
-                    if (newY <= 0 || newY >= Height - VScrollBar.Height)
-                    {
-                        return;
-                    }
+                    // A move past either end is clamped to it, so dragging reaches the top and the
+                    // bottom.
+                    newY = Math.Max(0, Math.Min(newY, Height - VScrollBar.Height));
                     VScrollBar.Location = new Point(VScrollBar.Location.X, newY);
                     RePositonControls(0, MaxDepth * VScrollBar.Top / Height);
                 }
@@ -238,8 +239,7 @@ namespace AlvoZa
                 // the bar up.
                 int deltaY = e.Delta > 0 ? 30 : -30;
                 int newY = VScrollBar.Location.Y - deltaY;
-                // Unlike dragging, the wheel clamps to the ends, so it can reach the very top and
-                // bottom.
+                // The wheel clamps to the ends, as dragging does.
                 if (newY <= 0)
                 {
                     VScrollBar.Location = new Point(VScrollBar.Location.X, 0);
@@ -266,8 +266,7 @@ namespace AlvoZa
             foreach (Control c in Controls)//内部控件
             {
                 if (c == VScrollBar) continue;
-                // Every child other than the bar must be in dicPoint; a child added without
-                // re-recording makes this indexer throw.
+                // Every child other than the bar is in dicPoint, recorded when it was added.
                 Point pCurrent = dicPoint[c];
                 c.Location = new Point(pCurrent.X - deltaX, pCurrent.Y - deltaY);
             }
@@ -296,10 +295,7 @@ namespace AlvoZa
                 // Dragging the content subtracts the mouse move, so pulling down moves the bar up,
                 // opposite to dragging the bar.
                 int newY = curState.VScrollBarIniY - (MousePosition.Y - curState.MouseIniY);
-                if (newY <= 0 || newY >= Height - VScrollBar.Height)
-                {
-                    return;
-                }
+                newY = Math.Max(0, Math.Min(newY, Height - VScrollBar.Height));
                 VScrollBar.Location = new Point(VScrollBar.Location.X, newY);
                 RePositonControls(0, MaxDepth * VScrollBar.Top / Height);
             }
@@ -485,13 +481,14 @@ namespace AlvoZa
             if (!VScrollBar.Visible) return;
             // A request for 0 while already at the top does nothing.
             if (VScrollBar.Top == 0 && y == 0) return;
+            bool wasLocked = _Lock;
             Lock();
             // Only the bottom is clamped; a negative y puts the bar above the panel.
             int newY = Math.Min(y, Height - VScrollBar.Height);
             VScrollBar.Location = new Point(VScrollBar.Location.X, newY);
             RePositonControls(0, MaxDepth * VScrollBar.Top / Height);
-            // Release unlocks the panel even if it was locked before this call.
-            Release();
+            // A panel that the caller locked stays locked.
+            if (!wasLocked) Release();
         }
 
         public void AddControl(Control c, Point p)

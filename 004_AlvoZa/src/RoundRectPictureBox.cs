@@ -19,21 +19,24 @@ namespace AlvoZa
 
         private void RegisterEvent()
         {
+            // A new size builds the clip region again at the next paint.
+            Resize += (s, e) =>
+            {
+                HasExecuted = false;
+                Invalidate();
+            };
             Paint += (s, e) =>
             {
-                // The clip region is built only on the first paint, so resizing afterwards keeps
-                // the first ellipse.
+                // The clip region is built on the first paint after each size change.
                 if (HasExecuted) return;
                 HasExecuted = true;
                 using (System.Drawing.Drawing2D.GraphicsPath gp = new System.Drawing.Drawing2D.GraphicsPath())
                 {
                     gp.AddEllipse(ClientRectangle);
-                    using (Region rg = new Region(gp))
-                    {
-                        // Region is assigned from a region that is disposed right after; the
-                        // control keeps its own region from this assignment.
-                        this.Region = rg;
-                    }
+                    // The control keeps the region it is given, so only the one it replaces is disposed.
+                    Region rg = this.Region;
+                    this.Region = new Region(gp);
+                    rg?.Dispose();
                 }
 
             };
