@@ -18,9 +18,8 @@ namespace DorneTor.Helper
             // reads.
             Stream stream = new MemoryStream();
             
-            // OpenOrCreate turns a missing path into a new empty file and an empty stream, not an
-            // exception. ReadWrite access needs write permission even just to read.
-            using(FileStream fileStream = new FileStream(filePath,FileMode.OpenOrCreate,FileAccess.ReadWrite))
+            // Opened for reading only: a missing path throws and a read-only file can be read.
+            using(FileStream fileStream = new FileStream(filePath,FileMode.Open,FileAccess.Read))
             {
                 fileStream.CopyTo(stream);
             }

@@ -167,8 +167,8 @@ namespace DorneTor.Helper
                 // The file is keyed by LoginName, so each login has one cached avatar that is
                 // overwritten on every save.
                 string tmpPath = Path.Combine(GloabInfo.AvatarPath, localAccount.LoginName + extension);
-                // Hosts that serve through the OSS download helper. The temp path is returned even
-                // when that download fails, so the file may not exist.
+                // Hosts that serve through the OSS download helper. The temp path is returned only
+                // when the file is there.
                 if (localAccount.AvatarPath.StartsWith("http://download.rehabvendor.example/") || localAccount.AvatarPath.StartsWith("http://media.storage.example/"))
                 {
                     try
@@ -179,17 +179,16 @@ namespace DorneTor.Helper
                     {
                         LogHelper.SaveLog(ex.ToString());
                     }
-                    // Returned without checking that the download produced a file.
-                    return tmpPath;
+                    if (File.Exists(tmpPath)) return tmpPath;
                 }
                 else if (localAccount.AvatarPath.StartsWith("http://www.rehabvendor"))
                 {
                     try
                     {
                         // Image.Save picks its format from the default encoder, not from the file
-                        // extension, so the file may be PNG whatever tmpPath says. The response
-                        // and its stream are never disposed.
-                        using (Image avatar = Image.FromStream(System.Net.WebRequest.Create(localAccount.AvatarPath).GetResponse().GetResponseStream()))
+                        // extension, so the file may be PNG whatever tmpPath says.
+                        using (WebResponse response = System.Net.WebRequest.Create(localAccount.AvatarPath).GetResponse())
+                        using (Image avatar = Image.FromStream(response.GetResponseStream()))
                         {
                             avatar.Save(tmpPath);
                             return tmpPath;
@@ -505,29 +504,27 @@ namespace DorneTor.Helper
                     string tmppath = Path.Combine(GloabInfo.AssessmentThumbnailDirectoryPath, m.ID + "_" + Path.GetFileName(m.Thumbnail));
                     if (!File.Exists(tmppath))
                     {
-                        // A null Thumbnail throws here and the outer catch ends the loop, so the
-                        // items after it are skipped.
-                        if (m.Thumbnail.StartsWith("http://download.rehabvendor.example"))
+                        // A null Thumbnail takes the web branch, whose failure is logged; an OSS
+                        // failure is logged too, and the loop goes on.
+                        if (m.Thumbnail?.StartsWith("http://download.rehabvendor.example") == true)
                         {
-                            // This call sits outside the inner try, so an OSS failure also ends
-                            // the whole loop.
-                            DownloadHelper.DownloadFromAliYunOss(m.Thumbnail, tmppath);
+                            try { DownloadHelper.DownloadFromAliYunOss(m.Thumbnail, tmppath); }
+                            catch (Exception ex) { LogHelper.SaveLog("Function:SaveAssessmentThumbnails;Exception:" + ex.ToString()); }
                         }
                         else
                         {
                             try
                             {
-                                WebClient client = new WebClient();
-                                // Async download: the method returns before files are written, and
-                                // the client is never disposed. Errors after the start are not
-                                // logged.
-                                client.DownloadFileAsync(new Uri(m.Thumbnail), tmppath);
+                                // A synchronous download, so the files exist when the method
+                                // returns.
+                                using (WebClient client = new WebClient())
+                                {
+                                    client.DownloadFile(new Uri(m.Thumbnail), tmppath);
+                                }
                             }
                             catch (Exception ex)
                             {
-                                // The log tag says SaveCourseThumbnails although this is the
-                                // assessment path.
-                                LogHelper.SaveLog("Function:SaveCourseThumbnails;Exception:" + ex.ToString());
+                                LogHelper.SaveLog("Function:SaveAssessmentThumbnails;Exception:" + ex.ToString());
                             }
                         }
                     }
@@ -593,8 +590,8 @@ namespace DorneTor.Helper
                 {
                     courseThumbnail = Image.FromStream(System.Net.WebRequest.Create(assessment?.Thumbnail).GetResponse().GetResponseStream());
                 }
-                // The intermediate Image is not disposed, so the cache file stays locked.
-                thumbnail = BitmapHelper.ImageToBitmapImage(courseThumbnail);
+                // The intermediate Image is disposed, so the cache file is not left locked.
+                using (courseThumbnail) thumbnail = BitmapHelper.ImageToBitmapImage(courseThumbnail);
             }
             catch (Exception ex)
             {
@@ -696,8 +693,7 @@ namespace DorneTor.Helper
         }
 
         /// <summary>
-        /// Serializes only the file write. The read-modify step before it runs unlocked, so two
-        /// concurrent saves can each drop the other's entry.
+        /// Serializes the read, change and write of the course local versions.
         /// </summary>
         private static object _CourseLock = new object();
         /// <summary>
@@ -707,20 +703,18 @@ namespace DorneTor.Helper
         /// <returns></returns>
         public static bool SaveCourseLocalVersion(CourseVersion v)
         {
-            // Upserts by ID and always returns true, even on failure.
+            // Upserts by ID; returns false on failure.
             try
             {
-                if (!File.Exists(GloabInfo.CourseLocalVersionPath))
-                {
-                    File.Create(GloabInfo.CourseLocalVersionPath).Dispose();
-                }
-                // Reads outside the lock, and the reader is not locked either, so a read can
-                // overlap a write in progress.
-                var list = GetCourseLocalVersion();
-                list.RemoveAll(m=>m.ID == v.ID);
-                list.Add(v);
                 lock (_CourseLock)
                 {
+                    if (!File.Exists(GloabInfo.CourseLocalVersionPath))
+                    {
+                        File.Create(GloabInfo.CourseLocalVersionPath).Dispose();
+                    }
+                    var list = GetCourseLocalVersion();
+                    list.RemoveAll(m=>m.ID == v.ID);
+                    list.Add(v);
                     using (StreamWriter streamWriter = new StreamWriter(GloabInfo.CourseLocalVersionPath))
                     {
                         streamWriter.Write(JsonConvert.SerializeObject(list));
@@ -729,6 +723,7 @@ namespace DorneTor.Helper
             }
             catch (Exception ex)
             {
+                return false;
             }
             return true;
         }
@@ -822,8 +817,8 @@ namespace DorneTor.Helper
         /// <param name="courses"></param>
         public static void SaveCourseThumbnails(List<DtoOutCourse> courses, Action<int> UpdateProgress = null)
         {
-            // UpdateProgress gets 1 per item, including cached ones and failed web downloads, so
-            // the sum matches the course count unless an exception aborts the loop.
+            // UpdateProgress gets 1 per item, including cached ones and failed downloads, so the
+            // sum matches the course count.
             try
             {
                 courses?.ForEach(m =>
@@ -831,11 +826,12 @@ namespace DorneTor.Helper
                     string tmppath = Path.Combine(GloabInfo.CourseThumbnailDirectoryPath, m.ID + "_" + Path.GetFileName(m.Thumbnail));
                     if (!File.Exists(tmppath))
                     {
-                        // An OSS failure is not caught locally. It aborts the rest of the loop,
-                        // and progress for the remaining items is never reported.
-                        if (m.Thumbnail.StartsWith("http://download.rehabvendor.example"))
+                        // A null Thumbnail takes the web branch, whose failure is logged; an OSS
+                        // failure is logged too, and the loop goes on.
+                        if (m.Thumbnail?.StartsWith("http://download.rehabvendor.example") == true)
                         {
-                            DownloadHelper.DownloadFromAliYunOss(m.Thumbnail, tmppath);
+                            try { DownloadHelper.DownloadFromAliYunOss(m.Thumbnail, tmppath); }
+                            catch (Exception ex) { LogHelper.SaveLog("Function:SaveCourseThumbnails;Exception:" + ex.ToString()); }
                             if (UpdateProgress != null)
                             {
                                 UpdateProgress(1);
@@ -884,9 +880,9 @@ namespace DorneTor.Helper
                 // course.ID is used without a null check. A null course throws and the method
                 // returns null.
                 string tmppath = Path.Combine(GloabInfo.CourseThumbnailDirectoryPath, course.ID + "_" + Path.GetFileName(course.Thumbnail));
-                // Only existence is checked, not length, so a zero-length cached file makes
-                // FromFile throw and returns null instead of falling back to the web.
-                if (File.Exists(tmppath))
+                // A zero-length cached file, left by a failed download, falls back to the web.
+                FileInfo fileInfo = new FileInfo(tmppath);
+                if (fileInfo.Exists && fileInfo.Length > 0)
                 {
                     thumbnail = Image.FromFile(tmppath);
                 }
@@ -919,7 +915,7 @@ namespace DorneTor.Helper
                 {
                     courseThumbnail = Image.FromStream(System.Net.WebRequest.Create(course?.Thumbnail).GetResponse().GetResponseStream());
                 }
-                thumbnail = BitmapHelper.ImageToBitmapImage(courseThumbnail);
+                using (courseThumbnail) thumbnail = BitmapHelper.ImageToBitmapImage(courseThumbnail);
             }
             catch(Exception ex)
             {
@@ -1075,16 +1071,17 @@ namespace DorneTor.Helper
         /// <param name="rehabs"></param>
         public static void SaveRehabilitationThumbnails(List<DtoRehabilitation> rehabs, Action<int> UpdateProgress = null)
         {
-            // There is no null check and no outer try, so a null list, a null Thumbnail or an OSS
-            // failure throws to the caller.
+            // There is no null check and no outer try, so a null list throws to the caller. A null
+            // Thumbnail or a failed download is logged and the loop goes on.
             rehabs.ForEach(m =>
             {
                 string tmppath = Path.Combine(GloabInfo.RehabilitationThumbnailDirectoryPath, m.ID + "_" + Path.GetFileName(m.Thumbnail));
                 if (!File.Exists(tmppath))
                 {
-                    if (m.Thumbnail.StartsWith("http://download.rehabvendor.example"))
+                    if (m.Thumbnail?.StartsWith("http://download.rehabvendor.example") == true)
                     {
-                        DownloadHelper.DownloadFromAliYunOss(m.Thumbnail, tmppath);
+                        try { DownloadHelper.DownloadFromAliYunOss(m.Thumbnail, tmppath); }
+                        catch (Exception ex) { LogHelper.SaveLog("Function:SaveRehabilitationThumbnails;Exception:" + ex.ToString()); }
                         if (UpdateProgress != null)
                         {
                             UpdateProgress(1);
@@ -1152,7 +1149,7 @@ namespace DorneTor.Helper
                 {
                     r1Thumbnail = Image.FromStream(System.Net.WebRequest.Create(rehab.Thumbnail).GetResponse().GetResponseStream());
                 }
-                thumbnail = BitmapHelper.ImageToBitmapImage(r1Thumbnail);
+                using (r1Thumbnail) thumbnail = BitmapHelper.ImageToBitmapImage(r1Thumbnail);
             }
             catch (Exception ex)
             {
