@@ -33,7 +33,8 @@ namespace AlvoZa
                 using (System.Drawing.Drawing2D.GraphicsPath gp = new System.Drawing.Drawing2D.GraphicsPath())
                 {
                     gp.AddEllipse(ClientRectangle);
-                    // The control keeps the region it is given, so only the one it replaces is disposed.
+                    // The control keeps the region it is given, so only the one it replaces is
+                    // disposed.
                     Region rg = this.Region;
                     this.Region = new Region(gp);
                     rg?.Dispose();
