@@ -8,6 +8,7 @@ using DorneTor.ViewModel;
 using DortaLia.Common;
 using DortaLia.Common.Enums;
 using DortaLia.Common.Model;
+using DortaLia.Common.Unitil;
 using GalaSoft.MvvmLight.Messaging;
 
 namespace DorneTor
@@ -81,7 +82,7 @@ namespace DorneTor
                     desFolder = desFolder,
                     zipPath = Path.Combine(desFolder, item.Uid + ".zip"),
                 };
-                vm.OrginState = lv == null ? 1 : lv.VersionNumber == sv.VersionNumber ? 0 : 2;
+                vm.OrginState = (int)(lv == null ? LoadState.NotLoaded : lv.VersionNumber == sv.VersionNumber ? LoadState.Complete : LoadState.NeedUpdate);
                 vm.CurState = vm.OrginState;
                 list.Add(vm);
             }

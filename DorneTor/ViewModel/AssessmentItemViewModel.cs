@@ -12,6 +12,7 @@ using System.Windows.Media.Imaging;
 using DortaLia.Common;
 using DortaLia.Common.Helper;
 using DortaLia.Common.Model;
+using DortaLia.Common.Unitil;
 using DorneTor.Helper;
 namespace DorneTor.ViewModel
 {
@@ -58,7 +59,7 @@ namespace DorneTor.ViewModel
             get { return _CurState; }
             set
             {
-                if (value == 0)
+                if (value == (int)LoadState.Complete)
                     ResettingVisibility = Visibility.Visible;
                 else
                     ResettingVisibility = Visibility.Collapsed;
@@ -267,9 +268,9 @@ namespace DorneTor.ViewModel
             try
             {
                 //待下载、待更新
-                if (this.CurState == 1 || this.CurState == 2)
+                if (this.CurState == (int)LoadState.NotLoaded || this.CurState == (int)LoadState.NeedUpdate)
                 {
-                    if (GloabInfo.CurDownNumber > 2 && this.CurState != 0)
+                    if (GloabInfo.CurDownNumber > 2 && this.CurState != (int)LoadState.Complete)
                     {
                         MessageBox.Show("同时下载任务数不能超过三个！");
                         return;
@@ -371,8 +372,8 @@ namespace DorneTor.ViewModel
         private void ResumeToUpdateState()
         {
             ((ClientVersion)localVersion).VersionNumber = "0";
-            OrginState = 1;
-            CurState = 1;
+            OrginState = (int)LoadState.NotLoaded;
+            CurState = (int)LoadState.NotLoaded;
             WarmInfoVisibility = Visibility.Collapsed;
             ProgressBarVisibility = Visibility.Collapsed;
 
@@ -447,7 +448,7 @@ namespace DorneTor.ViewModel
             //同步版本档案
             RecordHelper.SaveAssessmentLocalVersion(this.serverVersion);
 
-            this.CurState = 0;
+            this.CurState = (int)LoadState.Complete;
             this.ButtonEnable = true;
             this.WarmInfoVisibility = Visibility.Collapsed;
             this.ProgressBarVisibility = Visibility.Collapsed;

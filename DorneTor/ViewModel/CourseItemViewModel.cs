@@ -110,15 +110,15 @@ namespace DorneTor.ViewModel
             //转态初始化
             if (this.lv == null || this.sv == null)
             {
-                CurState = 1;
+                CurState = (int)LoadState.NotLoaded;
             }
             else if (this.lv.VersionNumber == this.sv.VersionNumber)
             {
-                CurState = 0;
+                CurState = (int)LoadState.Complete;
             }
             else
             {
-                CurState = 2;
+                CurState = (int)LoadState.NeedUpdate;
             }
 
             if (this.lv == null) this.lv = new CourseVersion { ID = this.item.ID };
@@ -161,7 +161,7 @@ namespace DorneTor.ViewModel
             {
                 //同意件下载量限制
                 if (_IsExecuting) return;
-                if (GloabInfo.CurDownNumber > 2 && CurState != 0)
+                if (GloabInfo.CurDownNumber > 2 && CurState != (int)LoadState.Complete)
                 {
                     MessageBox.Show("同时下载任务数不能超过三个！");
                     return;

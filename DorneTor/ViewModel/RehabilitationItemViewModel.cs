@@ -230,13 +230,13 @@ namespace DorneTor.ViewModel
             serverVersionHomework = _serverVersionHk;
 
             if (localVersionTraining == null)
-                CurStateTraining = 1;
+                CurStateTraining = (int)LoadState.FirstTime;
             else
             {
                 if (localVersionTraining.VersionNumber == serverVersionTraining.VersionNumber)
-                    CurStateTraining = 0;
+                    CurStateTraining = (int)LoadState.Ready;
                 else
-                    CurStateTraining = 2;
+                    CurStateTraining = (int)LoadState.Update;
             }
             PreStateTraining = CurStateTraining;
             if (localVersionTraining == null && serverVersionTraining != null)
@@ -245,13 +245,13 @@ namespace DorneTor.ViewModel
             if (ItemHomework != null)
             {
                 if (localVersionHomework == null)
-                    CurStateHomework = 1;
+                    CurStateHomework = (int)LoadState.FirstTime;
                 else
                 {
                     if (localVersionHomework.VersionNumber == serverVersionHomework.VersionNumber)
-                        CurStateHomework = 0;
+                        CurStateHomework = (int)LoadState.Ready;
                     else
-                        CurStateHomework = 2;
+                        CurStateHomework = (int)LoadState.Update;
                 }
                 PreStateHomework = CurStateHomework;
                 if (localVersionHomework == null && serverVersionHomework != null)
@@ -274,13 +274,13 @@ namespace DorneTor.ViewModel
             _isExItemViewModel = isExItemViewModel;
 
             if (localVersionTraining == null)
-                CurStateTraining = 1;
+                CurStateTraining = (int)LoadState.FirstTime;
             else
             {
                 if (localVersionTraining.VersionNumber == serverVersionTraining.VersionNumber)
-                    CurStateTraining = 0;
+                    CurStateTraining = (int)LoadState.Ready;
                 else
-                    CurStateTraining = 2;
+                    CurStateTraining = (int)LoadState.Update;
             }
             PreStateTraining = CurStateTraining;
             if (localVersionTraining == null && serverVersionTraining != null)
@@ -289,13 +289,13 @@ namespace DorneTor.ViewModel
             if (ItemHomework != null)
             {
                 if (localVersionHomework == null)
-                    CurStateHomework = 1;
+                    CurStateHomework = (int)LoadState.FirstTime;
                 else
                 {
                     if (localVersionHomework.VersionNumber == serverVersionHomework.VersionNumber)
-                        CurStateHomework = 0;
+                        CurStateHomework = (int)LoadState.Ready;
                     else
-                        CurStateHomework = 2;
+                        CurStateHomework = (int)LoadState.Update;
                 }
                 PreStateHomework = CurStateHomework;
                 if (localVersionHomework == null && serverVersionHomework != null)
@@ -567,7 +567,7 @@ namespace DorneTor.ViewModel
             {
                 if (_isExItemViewModel)
                 {
-                    CurStateTraining = 1;
+                    CurStateTraining = (int)LoadState.FirstTime;
                     ProgressBarVisibility = Visibility.Collapsed;
                     ResettingVisibility = Visibility.Collapsed;
 
@@ -576,7 +576,7 @@ namespace DorneTor.ViewModel
                 }
                 else
                 {
-                    CurStateHomework = 1;
+                    CurStateHomework = (int)LoadState.FirstTime;
                     ProgressBarVisibility = Visibility.Collapsed;
                     ResettingVisibility = Visibility.Collapsed;
 

@@ -1,8 +1,7 @@
 namespace DortaLia.Common.Unitil
 {
     /// <summary>
-    /// Download state of an item; the view models also set 0 (up to date), 1 (no local copy) and 2
-    /// (newer on the server) directly.
+    /// Download state of an item.
     /// </summary>
     public enum LoadState
     {
