@@ -225,15 +225,15 @@ namespace AlvoZa
 
         private void RegisterEvent()
         {
-            MouseEnter += ElvaroTabBarButton_MouseEnter;
-            MouseLeave += ElvaroTabBarButton_MouseLeave;
-            MouseDown += ElvaroTabBarButton_MouseDown;
+            MouseEnter += ElvaroLeftBarButton_MouseEnter;
+            MouseLeave += ElvaroLeftBarButton_MouseLeave;
+            MouseDown += ElvaroLeftBarButton_MouseDown;
 
             // The inner label covers most of the panel, so its mouse events are routed to the same
             // handlers as the panel.
-            lbContent.MouseEnter += ElvaroTabBarButton_MouseEnter;
-            lbContent.MouseLeave += ElvaroTabBarButton_MouseLeave;
-            lbContent.MouseDown += ElvaroTabBarButton_MouseDown;
+            lbContent.MouseEnter += ElvaroLeftBarButton_MouseEnter;
+            lbContent.MouseLeave += ElvaroLeftBarButton_MouseLeave;
+            lbContent.MouseDown += ElvaroLeftBarButton_MouseDown;
 
             SizeChanged += (s, e) =>
             {
@@ -243,7 +243,7 @@ namespace AlvoZa
 
 
 
-        private void ElvaroTabBarButton_MouseDown(object sender, MouseEventArgs e)
+        private void ElvaroLeftBarButton_MouseDown(object sender, MouseEventArgs e)
         {
             // Only a right click is ignored; left or middle presses select the button.
             if (e.Button == MouseButtons.Right) return;
@@ -253,7 +253,7 @@ namespace AlvoZa
             ClickAll?.Invoke(sender, e);
         }
 
-        private void ElvaroTabBarButton_MouseEnter(object sender, EventArgs e)
+        private void ElvaroLeftBarButton_MouseEnter(object sender, EventArgs e)
         {
             if (Selected) return;
             // Hover highlight only while not selected, so the selected background is not
@@ -261,7 +261,7 @@ namespace AlvoZa
             BackColor = Color.FromArgb(250, 250, 250);
         }
 
-        private void ElvaroTabBarButton_MouseLeave(object sender, EventArgs e)
+        private void ElvaroLeftBarButton_MouseLeave(object sender, EventArgs e)
         {
             if (Selected) return;
             BackColor = Color.Transparent;

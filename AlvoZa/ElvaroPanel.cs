@@ -215,7 +215,7 @@ namespace AlvoZa
                     // bottom.
                     newY = Math.Max(0, Math.Min(newY, Height - VScrollBar.Height));
                     VScrollBar.Location = new Point(VScrollBar.Location.X, newY);
-                    RePositonControls(0, MaxDepth * VScrollBar.Top / Height);
+                    RepositionControls(0, MaxDepth * VScrollBar.Top / Height);
                 }
             };
 
@@ -243,25 +243,25 @@ namespace AlvoZa
                 if (newY <= 0)
                 {
                     VScrollBar.Location = new Point(VScrollBar.Location.X, 0);
-                    RePositonControls(0, MaxDepth * VScrollBar.Top / Height);
+                    RepositionControls(0, MaxDepth * VScrollBar.Top / Height);
                     curState.IsMouseDown = false;
                 }
                 else if (newY >= Height - VScrollBar.Height)
                 {
                     VScrollBar.Location = new Point(VScrollBar.Location.X, Height - VScrollBar.Height);
-                    RePositonControls(0, MaxDepth * VScrollBar.Top / Height);
+                    RepositionControls(0, MaxDepth * VScrollBar.Top / Height);
                     curState.IsMouseDown = false;
                 }
                 else
                 {
                     VScrollBar.Location = new Point(VScrollBar.Location.X, newY);
-                    RePositonControls(0, MaxDepth * VScrollBar.Top / Height);
+                    RepositionControls(0, MaxDepth * VScrollBar.Top / Height);
                     curState.IsMouseDown = false;
                 }
             };
         }
 
-        private void RePositonControls(int deltaX, int deltaY)
+        private void RepositionControls(int deltaX, int deltaY)
         {
             foreach (Control c in Controls)//内部控件
             {
@@ -297,7 +297,7 @@ namespace AlvoZa
                 int newY = curState.VScrollBarIniY - (MousePosition.Y - curState.MouseIniY);
                 newY = Math.Max(0, Math.Min(newY, Height - VScrollBar.Height));
                 VScrollBar.Location = new Point(VScrollBar.Location.X, newY);
-                RePositonControls(0, MaxDepth * VScrollBar.Top / Height);
+                RepositionControls(0, MaxDepth * VScrollBar.Top / Height);
             }
         }
 
@@ -486,7 +486,7 @@ namespace AlvoZa
             // Only the bottom is clamped; a negative y puts the bar above the panel.
             int newY = Math.Min(y, Height - VScrollBar.Height);
             VScrollBar.Location = new Point(VScrollBar.Location.X, newY);
-            RePositonControls(0, MaxDepth * VScrollBar.Top / Height);
+            RepositionControls(0, MaxDepth * VScrollBar.Top / Height);
             // A panel that the caller locked stays locked.
             if (!wasLocked) Release();
         }

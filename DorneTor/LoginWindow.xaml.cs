@@ -163,10 +163,10 @@ namespace DorneTor
                             var lr = JsonConvert.DeserializeObject<UserTokenResponse>(response);
                             GloabInfo.Token = lr.Msg;
 
-                            string responseuIT = WebHelper.Get(string.Format(ApiUrlConfigHelper.GetApiUrlValue("GetSoftwarePrivilege"), GloabInfo.Token));
-                            GloabInfo.CurAccountSoftwarePrivilege = JsonConvert.DeserializeObject<SoftwarePrivilege>(responseuIT);
-                            string responseu2 = WebHelper.Get(ApiUrlConfigHelper.GetApiUrlValue("accountgettoken") + GloabInfo.Token);
-                            GloabInfo.userInfo = JsonConvert.DeserializeObject<LoginAccount>(responseu2);
+                            string responseprivilege = WebHelper.Get(string.Format(ApiUrlConfigHelper.GetApiUrlValue("GetSoftwarePrivilege"), GloabInfo.Token));
+                            GloabInfo.CurAccountSoftwarePrivilege = JsonConvert.DeserializeObject<SoftwarePrivilege>(responseprivilege);
+                            string responseaccount = WebHelper.Get(ApiUrlConfigHelper.GetApiUrlValue("accountgettoken") + GloabInfo.Token);
+                            GloabInfo.userInfo = JsonConvert.DeserializeObject<LoginAccount>(responseaccount);
                             GloabInfo.userInfo.Password = strPassword;
                             if (GloabInfo.userInfo.RoleType == (int)RoleType.DataInputor)
                             {
@@ -261,7 +261,7 @@ namespace DorneTor
                 LoginAccount la = this.localAccounts.FirstOrDefault(u => u.LoginName == cmb.Text);
                 if (la != null)
                 {
-                    this.UserInfoRecond(la);
+                    this.UserInfoRecord(la);
                     //自动登录
                     if(la?.AutoLogin ?? false)
                     {
@@ -368,7 +368,7 @@ namespace DorneTor
         /// 得到用户记录
         /// </summary>
         /// <param name="userinfo"></param>
-        private void UserInfoRecond(LoginAccount userinfo)
+        private void UserInfoRecord(LoginAccount userinfo)
         {
             try
             {
@@ -395,7 +395,7 @@ namespace DorneTor
                 userViewSource.Source = localAccounts;
 
                 //获取到最后登陆的本地用户, 并在登陆框显示
-                UserInfoRecond(localAccounts[0]);
+                UserInfoRecord(localAccounts[0]);
             }
             catch (Exception)
             {

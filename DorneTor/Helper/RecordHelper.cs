@@ -580,18 +580,18 @@ namespace DorneTor.Helper
             {
                 string tmppath = Path.Combine(GloabInfo.AssessmentThumbnailDirectoryPath, assessment?.ID + "_" + Path.GetFileName(assessment?.Thumbnail));
                 FileInfo fileInfo = new FileInfo(tmppath);
-                Image courseThumbnail = null;
+                Image assessmentThumbnail = null;
                 if (fileInfo.Exists && fileInfo.Length > 0)
                 {
-                    courseThumbnail = Image.FromFile(tmppath);
+                    assessmentThumbnail = Image.FromFile(tmppath);
                     
                 }
                 else
                 {
-                    courseThumbnail = Image.FromStream(System.Net.WebRequest.Create(assessment?.Thumbnail).GetResponse().GetResponseStream());
+                    assessmentThumbnail = Image.FromStream(System.Net.WebRequest.Create(assessment?.Thumbnail).GetResponse().GetResponseStream());
                 }
                 // The intermediate Image is disposed, so the cache file is not left locked.
-                using (courseThumbnail) thumbnail = BitmapHelper.ImageToBitmapImage(courseThumbnail);
+                using (assessmentThumbnail) thumbnail = BitmapHelper.ImageToBitmapImage(assessmentThumbnail);
             }
             catch (Exception ex)
             {
@@ -1139,17 +1139,17 @@ namespace DorneTor.Helper
             {
                 string tmppath = Path.Combine(GloabInfo.RehabilitationThumbnailDirectoryPath, rehab.ID + "_" + Path.GetFileName(rehab.Thumbnail));
                 FileInfo fileInfo = new FileInfo(tmppath);
-                Image r1Thumbnail = null;
+                Image rehabThumbnail = null;
                 if (fileInfo.Exists && fileInfo.Length>0)
                 {
-                    r1Thumbnail = Image.FromFile(tmppath);
+                    rehabThumbnail = Image.FromFile(tmppath);
                     
                 }
                 else
                 {
-                    r1Thumbnail = Image.FromStream(System.Net.WebRequest.Create(rehab.Thumbnail).GetResponse().GetResponseStream());
+                    rehabThumbnail = Image.FromStream(System.Net.WebRequest.Create(rehab.Thumbnail).GetResponse().GetResponseStream());
                 }
-                using (r1Thumbnail) thumbnail = BitmapHelper.ImageToBitmapImage(r1Thumbnail);
+                using (rehabThumbnail) thumbnail = BitmapHelper.ImageToBitmapImage(rehabThumbnail);
             }
             catch (Exception ex)
             {

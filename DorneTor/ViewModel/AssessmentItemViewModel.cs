@@ -334,14 +334,14 @@ namespace DorneTor.ViewModel
             try
             {
                 string timestring = DateTime.Now.ToString("yyyy,MM,dd,HH,mm,ss");
-                string passworld = InnerCryptHelper.Encrypt("tyg," + timestring + ",kfy", "YOUR_ENCRYPTION_KEY");
+                string tokenstr = InnerCryptHelper.Encrypt("tyg," + timestring + ",kfy", "YOUR_ENCRYPTION_KEY");
                 Process process = new Process();
                 process.StartInfo.UseShellExecute = false;
                 process.StartInfo.CreateNoWindow = true;
                 process.StartInfo.FileName = this.desFolder + "\\" + this.Item.Uid + "\\Start.exe";
                 process.StartInfo.LoadUserProfile = true;
                 process.StartInfo.WorkingDirectory = this.desFolder + "\\" + this.Item.Uid;
-                process.StartInfo.Arguments = string.Format("{0}-{1}-{2}-{3}", passworld, GloabInfo.userInfo.ID, this.Item.ID, GloabInfo.Token);
+                process.StartInfo.Arguments = string.Format("{0}-{1}-{2}-{3}", tokenstr, GloabInfo.userInfo.ID, this.Item.ID, GloabInfo.Token);
                 process.Start();
 
                 return true;

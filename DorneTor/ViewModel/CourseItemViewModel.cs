@@ -336,10 +336,10 @@ namespace DorneTor.ViewModel
             }
 
             //获取配置文件路径
-            string consfigPath = Path.Combine(GloabInfo.CurSetting.CourseDownloadPath, item.YunBrowserName.Split('_')[0] + item.ID.ToString() + ".config");
+            string configPath = Path.Combine(GloabInfo.CurSetting.CourseDownloadPath, item.YunBrowserName.Split('_')[0] + item.ID.ToString() + ".config");
 
             //生成资源下载类
-            _DownloadFile = new CourseDownloadFile(item.YunBrowserName.Split('_')[0] + item.ID.ToString(), consfigPath, _UpdateUrls, UpdateProgress);
+            _DownloadFile = new CourseDownloadFile(item.YunBrowserName.Split('_')[0] + item.ID.ToString(), configPath, _UpdateUrls, UpdateProgress);
 
             //更新页面转态
             CurState = (int)LoadState.Loading;

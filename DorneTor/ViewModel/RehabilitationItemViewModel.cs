@@ -520,7 +520,7 @@ namespace DorneTor.ViewModel
 
                 if (CurStateHomework == (int)LoadState.Preparing)
                 {
-                    DGetUpdateUrlsTraining dd = new DGetUpdateUrlsTraining(this.GetUpdateUrlsHomework);
+                    DGetUpdateUrlsHomework dd = new DGetUpdateUrlsHomework(this.GetUpdateUrlsHomework);
                     var asy = dd.BeginInvoke(new AsyncCallback(DCallbackHomework), dd);
 
                     UpdateUI(false);
@@ -786,7 +786,7 @@ namespace DorneTor.ViewModel
 
         void DCallbackHomework(IAsyncResult ar)
         {
-            try { ((DGetUpdateUrlsTraining)ar.AsyncState).EndInvoke(ar); }
+            try { ((DGetUpdateUrlsHomework)ar.AsyncState).EndInvoke(ar); }
             catch (Exception ex) { LogHelper.SaveLog("Function:GetUpdateUrlsHomework;Exception:" + ex.ToString()); }
 
             if (_UpdateUrlsHomework == null)
