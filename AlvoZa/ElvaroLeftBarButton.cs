@@ -163,8 +163,7 @@ namespace AlvoZa
                     return;
                 // Only a change to true clears the others; siblings already false return early
                 // from their own setter, so there is no recursion loop.
-                Control.ControlCollection cc = Parent.Controls;
-                foreach (var c in cc)
+                foreach (Control c in Parent.Controls)
                 {
                     ElvaroLeftBarButton tab = c as ElvaroLeftBarButton;
                     // A sibling matches on equal GroupId; two null GroupIds count as one group.

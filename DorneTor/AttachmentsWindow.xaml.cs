@@ -52,10 +52,9 @@ namespace DorneTor
         {
             try
             {
-                var result = new List<LoginAccount>();
                 // The filter matches anywhere in the name and is case-sensitive. When nothing
                 // matches, the previous ItemsSource and drop-down state are left as they were.
-                result = data.UserList.FindAll(t => t.RealName.Contains(UserListCombox.Text.Trim()));
+                var result = data.UserList.FindAll(t => t.RealName.Contains(UserListCombox.Text.Trim()));
 
                 if (result != null && result.Count > 0)
                 {

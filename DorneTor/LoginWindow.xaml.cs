@@ -532,7 +532,6 @@ namespace DorneTor
             HwndSource src = PresentationSource.FromVisual(this) as HwndSource;
             if (src != null)
             {
-                IntPtr handle = src.Handle;
                 src.AddHook(WndProc);
             }
         }
@@ -586,8 +585,6 @@ namespace DorneTor
         private void CheckUpdate()
         {
             String result = "";
-            ReturnValue retunvalue = new ReturnValue();
-            retunvalue.IsOK = 0;
             try
             {
                 localVersion = VersionHelper.GetLoacalVersion();

@@ -277,7 +277,7 @@ namespace DorneTor.ViewModel
                     }
                     try
                     {
-                        webClient.DownloadFileAsync(new Uri(((ClientVersion)serverVersion).DownloadUrl), this.zipPath);
+                        webClient.DownloadFileAsync(new Uri(serverVersion.DownloadUrl), this.zipPath);
                     }
                     catch (WebException)
                     {
@@ -371,7 +371,7 @@ namespace DorneTor.ViewModel
         /// </summary>
         private void ResumeToUpdateState()
         {
-            ((ClientVersion)localVersion).VersionNumber = "0";
+            localVersion.VersionNumber = "0";
             OrginState = (int)LoadState.NotLoaded;
             CurState = (int)LoadState.NotLoaded;
             WarmInfoVisibility = Visibility.Collapsed;
@@ -400,7 +400,7 @@ namespace DorneTor.ViewModel
             {
                 File.Delete(this.zipPath);
             }
-            else if (e.Error as WebException != null)
+            else if (e.Error is WebException)
             {
                 MessageBox.Show("您当前的网络不佳，请稍后再试！");
                 this.CurState = OrginState;

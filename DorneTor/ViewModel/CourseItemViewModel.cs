@@ -311,8 +311,7 @@ namespace DorneTor.ViewModel
             }
             else
             {
-                List<string> tUpdateUrls = Newtonsoft.Json.JsonConvert.DeserializeObject<List<string>>(result);
-                _UpdateUrls = tUpdateUrls;
+                _UpdateUrls = JsonConvert.DeserializeObject<List<string>>(result);
             }
         }
 

@@ -351,7 +351,7 @@ namespace DorneTor.ViewModel
                 Thread.Sleep(++GIndex * 10);
                 List<string> urls = GetUrls(ItemHomework.EName);
                 if (urls == null) return;
-                int? trainingNumber = 0;
+                int trainingNumber = 0;
                 urls.ForEach(url =>
                 {
                     string retJson = WebHelper.Get(url);
@@ -363,7 +363,7 @@ namespace DorneTor.ViewModel
                     }
                     catch { }
                 });
-                NumberPrescriptions = trainingNumber.Value;
+                NumberPrescriptions = trainingNumber;
             }).ContinueWith(t =>
             {
                 var ex = t.Exception;
@@ -461,7 +461,7 @@ namespace DorneTor.ViewModel
                 if (CurStateTraining == (int)LoadState.Preparing)
                 {
                     DGetUpdateUrlsTraining dd = new DGetUpdateUrlsTraining(this.GetUpdateUrlsTraining);
-                    var asy = dd.BeginInvoke(new AsyncCallback(DCallbackTraining), dd);
+                    dd.BeginInvoke(new AsyncCallback(DCallbackTraining), dd);
 
                     UpdateUI(true);
                 }
@@ -521,7 +521,7 @@ namespace DorneTor.ViewModel
                 if (CurStateHomework == (int)LoadState.Preparing)
                 {
                     DGetUpdateUrlsHomework dd = new DGetUpdateUrlsHomework(this.GetUpdateUrlsHomework);
-                    var asy = dd.BeginInvoke(new AsyncCallback(DCallbackHomework), dd);
+                    dd.BeginInvoke(new AsyncCallback(DCallbackHomework), dd);
 
                     UpdateUI(false);
                 }
@@ -689,8 +689,7 @@ namespace DorneTor.ViewModel
             }
             else
             {
-                var list = JsonConvert.DeserializeObject<List<string>>(response);
-                _UpdateUrlsTraining = list;
+                _UpdateUrlsTraining = JsonConvert.DeserializeObject<List<string>>(response);
             }
         }
 
@@ -779,8 +778,7 @@ namespace DorneTor.ViewModel
             }
             else
             {
-                var list = JsonConvert.DeserializeObject<List<string>>(response);
-                _UpdateUrlsHomework = list;
+                _UpdateUrlsHomework = JsonConvert.DeserializeObject<List<string>>(response);
             }
         }
 
@@ -851,7 +849,7 @@ namespace DorneTor.ViewModel
         {
             speed /= 1024;
             if (speed >= 1000)
-                return string.Format("{0} M/s", ((float)speed / 1024f).ToString("0.00"));
+                return string.Format("{0} M/s", (speed / 1024f).ToString("0.00"));
             else
                 return string.Format("{0} K/s", speed);
         }

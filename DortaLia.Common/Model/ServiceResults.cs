@@ -15,11 +15,6 @@ namespace DortaLia.Common.Model
         public string Msg { get; set; }
     }
 
-    public class ReturnValue
-    {
-        public int IsOK { get; set; }
-    }
-
     /// <summary>
     /// 评估项目授权检查结果
     /// </summary>
