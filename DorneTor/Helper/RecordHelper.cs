@@ -31,8 +31,7 @@ namespace DorneTor.Helper
             try
             {
                 List<LoginAccount> accounts = GetAllLocalAccounts();
-                // Contains and Remove use LoginAccount's Equals. Unless that type overrides
-                // Equals, a freshly deserialized account never matches and duplicates pile up.
+                // Contains and Remove use LoginAccount's Equals, which matches on LoginName.
                 if (accounts.Contains(account))
                 {
                     accounts.Remove(account);
